@@ -18,6 +18,8 @@ namespace Braroro.Elvovia.TC.LockManager
 
         private readonly ILockAgent lockAgent;
 
+        private readonly object mylock = new object();
+
         public CoreService(ILockManagerConfig lockManagerConfig, ILockAgent lockAgent)
         {
             this.lockAgent = lockAgent ?? throw new ArgumentNullException(nameof(lockAgent));
