@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace StatusMapViewer
+{
+    /// <summary>
+    /// Starts with MainWindow.
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace StatusMapViewer.ViewModel
+{
+    public interface IMainWindowViewModel
+    {
+        string SelectedType { get; }
+
+        void Refresh();
+    }
+}
