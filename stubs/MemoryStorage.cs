@@ -86,7 +86,7 @@ namespace Braroro.Elvovia.TC.Libs.MemoryStorage.StackExchange
             if (entries.Length > 0) this.database.HashSet(this.hash, entries);
         }
 
-        public virtual void Delete(T item) => this.database.HashDelete(this.hash, KeyOf(item));
+        public void Delete(T item) => this.database.HashDelete(this.hash, KeyOf(item));
 
         public void DeleteAll() => this.database.KeyDelete(this.hash);
 

@@ -97,8 +97,6 @@ namespace Braroro.Elvovia.TC.Libs.StatusMap
         public AssetStorageProvider(IConnectionMultiplexer redis) : base(redis) { }
 
         public override Asset Get(string key) => base.Get(key) ?? (key == null ? null : this.GetAll().FirstOrDefault(a => string.Equals(a.ExternalKey, key, System.StringComparison.OrdinalIgnoreCase)));
-
-        public override void Delete(Asset item) => base.Delete(string.IsNullOrEmpty(item.Uid) ? this.Get(item.ExternalKey) ?? item : item);
     }
 }
 

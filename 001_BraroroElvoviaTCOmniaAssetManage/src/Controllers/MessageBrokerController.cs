@@ -54,11 +54,12 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Controllers
         }
 
         /// <summary>
-        /// Unlike the asset controller, the Uid is not lower-cased here, so it reaches the broker
-        /// in the case the client sent.
+        /// As in the asset controller, the Uid is lower-cased, matching the Uids it is looked up by.
         /// </summary>
         private Asset ConvertParameters(Asset value)
         {
+            value.Uid = value.Uid?.ToLower();
+
             // Parameter values are converted through ConvertJson before queuing; a null Parameters
             // list throws.
             value.Parameters.ForEach((e) => e.Value = ConvertJson(e.Value));

@@ -62,8 +62,7 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Controllers
         {
             return this.GetResult(() =>
             {
-                // The asset is written to the in-memory status map only; its Uid keeps the
-                // client's case, so a later Get with the lower-cased guid may not find it.
+                // The asset is written to the in-memory status map only.
                 statusMap.Asset.Set(ConvertParameters(value));
 
                 return true;
@@ -106,11 +105,12 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Controllers
         }
 
         /// <summary>
-        /// Converts every parameter value through ConvertJson in place; the Uid is left untouched,
-        /// and a null Parameters list throws.
+        /// Converts every parameter value through ConvertJson in place; the Uid is lower-cased, as
+        /// Get looks it up, and a null Parameters list throws.
         /// </summary>
         private Asset ConvertParameters(Asset value)
         {
+            value.Uid = value.Uid?.ToLowerInvariant();
             value.Parameters.ForEach((e) => e.Value = ConvertJson(e.Value));
 
             return value;

@@ -151,9 +151,9 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Logic
 				Logger.Info(name + ": Syncronize start");
 
 				var sourceValues = provider.GetAll();
-				// Groups are taken from the map's current contents, so an origin group with no
-				// entries in the map is never visited and its entries are not added.
-				var sourceGroup = sourceValues.GroupBy(e=>getGroup(e)).ToList();
+				// Groups of the map and of the origin are both visited, so an origin group with no
+				// entries in the map has its entries added.
+				var sourceGroup = sourceValues.GroupBy(e=>getGroup(e)).ToDictionary(e=>e.Key, e => e.ToList());
 				Logger.Debug($"{name}: Source values {sourceValues.Count()}. Groups {sourceGroup.Count}");
 
 				var originValues = source();
@@ -162,11 +162,11 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Logic
 
 				var results = new ConcurrentBag<(int sourceCount, int originCount, int changedCount, int deletedCount)>();
 
-				Parallel.ForEach(sourceGroup, (group) =>
+				Parallel.ForEach(sourceGroup.Keys.Union(originGroup.Keys), (key) =>
 				{
-					var pieceSource = group.ToList();
+					var pieceSource = sourceGroup.GetOrDefault(key) ?? new List<TEntity>();
 					// A group that is gone from the origin is compared with an empty list.
-					var pieceOrigin = originGroup.GetOrDefault(group.Key) ?? new List<TEntity>();
+					var pieceOrigin = originGroup.GetOrDefault(key) ?? new List<TEntity>();
 
 					var result = new Func<(int sourceCount, int originCount, int changedCount, int deletedCount)>(() =>
 						pieceSource.Synchronize(pieceOrigin, getId, x => provider.Set(x), (x, y) => provider.Set(x), x => provider.Delete(x))).Invoke(out var ms);

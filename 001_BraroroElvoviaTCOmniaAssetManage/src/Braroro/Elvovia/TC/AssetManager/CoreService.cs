@@ -128,8 +128,8 @@ namespace Braroro.Elvovia.TC.AssetManager
 
                 // Parent deletes cascade first: each associated child listed for the parent's type
                 // is deleted before the parent itself. A child that fails is logged and skipped,
-                // so it never blocks the parent delete.
-                if (request.Type == RequestType.Delete && this.childrenAssetToRemove.TryGetValue(asset.Type, out var childrenAssetsType)) 
+                // so it never blocks the parent delete. A delete without a type takes the stored asset's.
+                if (request.Type == RequestType.Delete && this.childrenAssetToRemove.TryGetValue(asset.Type != AssetType.NotDefined ? asset.Type : this.statusMap.Asset.Get(asset.Uid)?.Type ?? asset.Type, out var childrenAssetsType)) 
                 {
                     foreach (var childAsset in this.statusMap.Asset.GetAssociatedAssets(asset, childrenAssetsType)) 
                     {
