@@ -91,9 +91,9 @@ namespace StatusMapViewer
                 // The grid binds a DataTable, so each selected item is a DataRowView.
                 var rv = (DataRowView)d.SelectedItem;
 
-                // DisplayIndex is used as the ItemArray index, which holds only while columns keep
-                // their generated order.
-                var col = d.CurrentCell.Column.DisplayIndex;
+                // The column's place among the generated columns is its ItemArray index, even after
+                // the user reorders the columns.
+                var col = d.Columns.IndexOf(d.CurrentCell.Column);
 
                 var val = rv.Row.ItemArray[col];
                 if (val == null)

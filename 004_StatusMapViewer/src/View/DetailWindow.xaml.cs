@@ -68,9 +68,9 @@ namespace StatusMapViewer.View
 
                 var rv = (DataRowView)d.SelectedItem;
 
-                // The column display index is used as the ItemArray index, matching the order of
-                // the generated columns.
-                var col = d.CurrentCell.Column.DisplayIndex;
+                // The column's place among the generated columns is its ItemArray index, even after
+                // the user reorders the columns.
+                var col = d.Columns.IndexOf(d.CurrentCell.Column);
 
                 var val = rv.Row.ItemArray[col];
                 if (val == null)
