@@ -115,8 +115,9 @@ namespace StatusMapViewer.ViewModel
                 base.SelectedType = Types[0];
             }
 
-            _records = _statusMapManager.Get(SelectedSystemType);
-            _properties = SelectedSystemType.GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToArray();
+            var type = SelectedSystemType;
+            _records = _statusMapManager.Get(type);
+            _properties = type.GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToArray();
             SelectedItem = _records;
             _selectedItemKey = SelectedType;
             OnPropertyChanged(nameof(FilterProperties));
