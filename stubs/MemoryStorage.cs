@@ -90,7 +90,7 @@ namespace Braroro.Elvovia.TC.Libs.MemoryStorage.StackExchange
 
         public void DeleteAll() => this.database.KeyDelete(this.hash);
 
-        protected static string KeyOf(T item) => KeyProperty.GetValue(item)?.ToString();
+        private static string KeyOf(T item) => KeyProperty.GetValue(item)?.ToString();
 
         private static T Parse(RedisValue value) => value.IsNull ? default : JsonConvert.DeserializeObject<T>(value);
     }
