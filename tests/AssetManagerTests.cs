@@ -128,6 +128,9 @@ namespace EnterpriseApplications.Tests
             Assert.Equal(HttpStatusCode.OK, this.service.Http.DeleteAsync("api/Asset/api-1").Result.StatusCode);
             Assert.Null(this.service.Get("api/Asset/api-1"));
             Assert.Equal(HttpStatusCode.NotFound, this.service.Http.DeleteAsync("api/Asset/api-1").Result.StatusCode);
+
+            Assert.Equal(HttpStatusCode.OK, this.service.Post("api/Asset?type=Create", new { ExternalKey = "API-2", Type = "VisualSignalCore" }).StatusCode);
+            Assert.NotNull(this.service.Get("api/StatusMap/api-2"));
         }
 
         [Fact]

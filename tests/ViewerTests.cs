@@ -122,8 +122,14 @@ namespace EnterpriseApplications.Tests
         {
             var detail = (DetailWindowViewModel)DependencyFactory.Instance.Resolve<IDetailWindowViewModel>();
 
-            detail.Load("List", "list", new List<AssetParameter> { new AssetParameter { Key = "a" }, new AssetParameter { Key = "b" } });
-            Assert.Equal((2, "Key"), (detail.RowCount, detail.DataGridSource.Columns[0].ColumnName));
+            detail.Load("List", "list", new List<AssetParameter> { new AssetParameter { Key = "a" }, null, new AssetParameter { Key = "b" } });
+            Assert.Equal((3, "Key"), (detail.RowCount, detail.DataGridSource.Columns[0].ColumnName));
+
+            detail.Load("List", "nullable", new List<KeyValuePair<string, int?>> { new("a", 1), new("b", null) });
+            Assert.Equal((2, 1), (detail.RowCount, (int)detail.DataGridSource.Rows[0]["Value"]));
+
+            detail.Load("List", "strings", new List<string> { "ab", "c" });
+            Assert.Equal((2, "c"), (detail.RowCount, (string)detail.DataGridSource.Rows[1][0]));
 
             detail.Load("Dictionary", "dictionary", new Dictionary<string, int> { ["x"] = 1, ["y"] = 2, ["z"] = 3 });
             Assert.Equal((3, 2), (detail.RowCount, detail.DataGridSource.Columns.Count));

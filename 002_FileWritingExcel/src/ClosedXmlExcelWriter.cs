@@ -10,7 +10,7 @@ namespace FileWriting.Excel
         public ClosedXmlExcelWriter() { }
         public byte[] WriteToByteArray<T>(IEnumerable<T> rows, string sheetName)
         {
-            var workbook = new XLWorkbook();
+            using var workbook = new XLWorkbook();
             var worksheet = workbook.Worksheets.Add(sheetName);
 
             // Passing false writes the rows as a plain cell range rather than an Excel table. The

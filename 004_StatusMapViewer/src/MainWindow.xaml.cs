@@ -96,7 +96,7 @@ namespace StatusMapViewer
                 var col = d.Columns.IndexOf(d.CurrentCell.Column);
 
                 var val = rv.Row.ItemArray[col];
-                if (val == null)
+                if (val == null || val is DBNull)
                 {
                     return;
                 }

@@ -79,11 +79,12 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Controllers
 
         /// <summary>
         /// Normalises an incoming asset in place: the Uid is lower-cased and every parameter value
-        /// is passed through ConvertJson. A null Uid or null Parameters list throws here.
+        /// is passed through ConvertJson. A null Uid stays null, so the asset is found by its
+        /// ExternalKey; a null Parameters list throws here.
         /// </summary>
         private Asset ConvertParameters(Asset value)
         {
-            value.Uid = value.Uid.ToLower();
+            value.Uid = value.Uid?.ToLower();
 
             value.Parameters.ForEach((e) => e.Value = ConvertJson(e.Value));
 

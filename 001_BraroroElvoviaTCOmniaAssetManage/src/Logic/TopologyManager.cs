@@ -38,9 +38,11 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Logic
 
 		public void Clear()
 		{
-			// This runs without lockObj, so a getter already inside the lock can still store a new
-			// value afterwards.
-			network = default;
+			// Under lockObj, so a getter already inside the lock stores its value before the reset.
+			lock (lockObj)
+			{
+				network = default;
+			}
 		}
 
 		public List<Arc> SelectArcs() => Network.Item1;

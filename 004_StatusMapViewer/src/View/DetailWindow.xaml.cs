@@ -73,7 +73,7 @@ namespace StatusMapViewer.View
                 var col = d.Columns.IndexOf(d.CurrentCell.Column);
 
                 var val = rv.Row.ItemArray[col];
-                if (val == null)
+                if (val == null || val is DBNull)
                 {
                     return;
                 }

@@ -95,9 +95,20 @@ namespace StatusMapViewer.ViewModel
         private void LoadList(IList value)
         {
             var v = value.Cast<object>().ToList();
+            var type = v.Where(x => x != null).Select(x => x.GetType().GetTypeOrUnderlyingType()).FirstOrDefault();
+            // Elements of a system type (strings, numbers...) are shown as values, one a row, as
+            // LoadSystem shows a single one.
+            if (type != null && type.IsSystem())
+            {
+                DataGridSource = new DataSet().Tables.Add("DT");
+                DataGridSource.Columns.Add(type.Name, type);
+                v.ForEach(x => DataGridSource.Rows.Add(x));
+                return;
+            }
+
             // Columns come from the first non-null element's type; an empty or all-null list
-            // yields no table.
-            PropertyInfo[] props = GetProperties(v.Where(x => x != null).Select(x => x.GetType().GetTypeOrUnderlyingType()).FirstOrDefault());
+            // yields no table, and a null element an empty row.
+            PropertyInfo[] props = GetProperties(type);
 
             if (props == null)
             {
@@ -108,7 +119,7 @@ namespace StatusMapViewer.ViewModel
 
             v.ForEach(x =>
             {
-                DataGridSource.Rows.Add(props.Select(p => p.GetValue(x, null)).ToArray());
+                DataGridSource.Rows.Add(props.Select(p => x == null ? null : p.GetValue(x, null)).ToArray());
             });
         }
 
@@ -126,9 +137,9 @@ namespace StatusMapViewer.ViewModel
         {
             var ds = new DataSet();
             var table = ds.Tables.Add("DT");
-            // Each column is typed after its property, so rows must supply values in this same
-            // property order.
-            table.Columns.AddRange(properties.Select(x => new DataColumn(x.Name, x.PropertyType)).ToArray());
+            // Each column is typed after its property, a nullable one after its underlying type, so
+            // rows must supply values in this same property order.
+            table.Columns.AddRange(properties.Select(x => new DataColumn(x.Name, x.PropertyType.GetTypeOrUnderlyingType())).ToArray());
             return table;
         }
         #endregion privates
