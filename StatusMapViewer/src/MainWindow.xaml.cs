@@ -82,18 +82,18 @@ namespace StatusMapViewer
         {
             try
             {
-                var d = sender as DataGrid;
-                if (d?.SelectedItem == null)
+                var grid = sender as DataGrid;
+                if (grid?.SelectedItem == null)
                 {
                     return;
                 }
 
                 // The grid binds a DataTable, so each selected item is a DataRowView.
-                var rv = (DataRowView)d.SelectedItem;
+                var rv = (DataRowView)grid.SelectedItem;
 
                 // The column's place among the generated columns is its ItemArray index, even after
                 // the user reorders the columns.
-                var col = d.Columns.IndexOf(d.CurrentCell.Column);
+                var col = grid.Columns.IndexOf(grid.CurrentCell.Column);
 
                 var val = rv.Row.ItemArray[col];
                 if (val == null || val is DBNull)
@@ -104,7 +104,7 @@ namespace StatusMapViewer
                 var cw = new CollectionWindow();
                 // The title joins type, column header and the first cell of the row, e.g.
                 // "Asset_Status_17".
-                cw.Load(ViewModel.SelectedType, $"{ViewModel.SelectedType}_{d.CurrentCell.Column.Header}_{rv.Row[0]}", val);
+                cw.Load(ViewModel.SelectedType, $"{ViewModel.SelectedType}_{grid.CurrentCell.Column.Header}_{rv.Row[0]}", val);
                 cw.Show();
             }
             catch (Exception ex)

@@ -53,24 +53,24 @@ namespace StatusMapViewer.View
             });
         }
 
-        #endregion Interface
+        #endregion Constructors
 
         private void OnDoubleClick(object sender, MouseButtonEventArgs e)
         {
             try
             {
-                var d = sender as DataGrid;
+                var grid = sender as DataGrid;
 
-                if (d?.SelectedItem == null)
+                if (grid?.SelectedItem == null)
                 {
                     return;
                 }
 
-                var rv = (DataRowView)d.SelectedItem;
+                var rv = (DataRowView)grid.SelectedItem;
 
                 // The column's place among the generated columns is its ItemArray index, even after
                 // the user reorders the columns.
-                var col = d.Columns.IndexOf(d.CurrentCell.Column);
+                var col = grid.Columns.IndexOf(grid.CurrentCell.Column);
 
                 var val = rv.Row.ItemArray[col];
                 if (val == null || val is DBNull)

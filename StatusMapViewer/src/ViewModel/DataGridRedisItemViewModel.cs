@@ -8,6 +8,5 @@ namespace StatusMapViewer.ViewModel
     /// </summary>
     public class DataGridRedisItemViewModel: ObservableObject
     {
-        public DataGridRedisItemViewModel(){}
     }
 }

@@ -26,7 +26,7 @@ namespace StatusMapViewer.ViewModel
 
         public int RowCount => DataGridSource?.Rows.Count ?? 0;
 
-        #endregion Interface
+        #endregion Constructors
 
         #region Interface
         /// <summary>
@@ -40,15 +40,15 @@ namespace StatusMapViewer.ViewModel
             SelectedItem = value;
 
             _selectedItemKey = title;
-            if (value is IList v)
+            if (value is IList list)
             {
-                LoadList(v);
+                LoadList(list);
             }
-            else if (value is IDictionary dv)
+            else if (value is IDictionary dictionary)
             {
                 // Dictionary entries are flattened into a list, so each entry becomes a row with
                 // its key and value properties.
-                LoadList(dv.Cast<object>().ToList());
+                LoadList(dictionary.Cast<object>().ToList());
             }
             else if (value.GetType().IsSystem())
             {
@@ -94,15 +94,15 @@ namespace StatusMapViewer.ViewModel
 
         private void LoadList(IList value)
         {
-            var v = value.Cast<object>().ToList();
-            var type = v.Where(x => x != null).Select(x => x.GetType().GetTypeOrUnderlyingType()).FirstOrDefault();
+            var items = value.Cast<object>().ToList();
+            var type = items.Where(x => x != null).Select(x => x.GetType().GetTypeOrUnderlyingType()).FirstOrDefault();
             // Elements of a system type (strings, numbers...) are shown as values, one a row, as
             // LoadSystem shows a single one.
             if (type != null && type.IsSystem())
             {
                 DataGridSource = new DataSet().Tables.Add("DT");
                 DataGridSource.Columns.Add(type.Name, type);
-                v.ForEach(x => DataGridSource.Rows.Add(x));
+                items.ForEach(x => DataGridSource.Rows.Add(x));
                 return;
             }
 
@@ -117,7 +117,7 @@ namespace StatusMapViewer.ViewModel
 
             DataGridSource = GetDataSet(props);
 
-            v.ForEach(x =>
+            items.ForEach(x =>
             {
                 DataGridSource.Rows.Add(props.Select(p => x == null ? null : p.GetValue(x, null)).ToArray());
             });
@@ -131,7 +131,7 @@ namespace StatusMapViewer.ViewModel
             }
 
             // Indexer properties are excluded because they cannot be read without arguments.
-            return type.GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Count() == 0).ToArray();
+            return type.GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToArray();
         }
         private DataTable GetDataSet(PropertyInfo[] properties)
         {
