@@ -7,7 +7,6 @@ namespace FileWriting.Excel
 {
     public class ClosedXmlExcelWriter : IExcelWriter
     {
-        public ClosedXmlExcelWriter() { }
         public byte[] WriteToByteArray<T>(IEnumerable<T> rows, string sheetName)
         {
             using var workbook = new XLWorkbook();
@@ -17,15 +16,13 @@ namespace FileWriting.Excel
             // header row comes from the members of T.
             worksheet.FirstCell().InsertTable(rows, false);
 
-            byte[] content;
             using (var memoryStream = new MemoryStream())
             {
                 workbook.SaveAs(memoryStream);
                 // ToArray copies the whole stream whatever its position, and must run before the
                 // using block disposes the stream.
-                content = memoryStream.ToArray();
+                return memoryStream.ToArray();
             }
-            return content;
         }
     }
 }
