@@ -49,9 +49,9 @@ namespace Braroro.Elvovia.TC.LockManager
                     bool result = lockAgent.UpdateLock(lockManagerConfig.CheckPeriod);
 
                     if(result)
-                        Logger.Info($"Updated Lock");
+                        Logger.Info("Updated Lock");
                     else
-                        Logger.Info($"no updated any lock");
+                        Logger.Info("no updated any lock");
                 }
                 catch (Exception ex)
                 {

@@ -102,16 +102,16 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Logic
 			try
 			{
 				var cts = new CancellationTokenSource();
-				var ms = new Stopwatch();
+				var stopwatch = new Stopwatch();
 				// This message is tied to cts, which is cancelled once the query returns.
-				Logger.Info(() => name + ": Loading source..." + ms.ToStringLog(), cts.Token);
+				Logger.Info(() => name + ": Loading source..." + stopwatch.ToStringLog(), cts.Token);
 
-				ms.Start();
+				stopwatch.Start();
 				Logger.Info(name + ": Load source...");
 				var values = source().ToList();
-				ms.Stop();
+				stopwatch.Stop();
 				cts.Cancel();
-				Logger.Info(name + ": Loaded source " + ms.ToStringLog());
+				Logger.Info(name + ": Loaded source " + stopwatch.ToStringLog());
 
 				if (values == null)
 				{
@@ -123,8 +123,8 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Logic
 				// Deleting before Set replaces all entries, so anything missing from the source
 				// disappears.
 				provider.DeleteAll();
-				new Action(() => provider.Set(values)).Invoke(out ms);
-				Logger.Info($"{name}: Updated StatusMap {ms.ToStringLog()}. Loaded {values.Count():G} values. StatusMap {provider.Count:G} values");
+				new Action(() => provider.Set(values)).Invoke(out stopwatch);
+				Logger.Info($"{name}: Updated StatusMap {stopwatch.ToStringLog()}. Loaded {values.Count:G} values. StatusMap {provider.Count:G} values");
 			}
 			catch (Exception ex)
 			{
@@ -169,7 +169,7 @@ namespace Braroro.Elvovia.TC.Omnia.AssetManager.Logic
 					var pieceOrigin = originGroup.GetOrDefault(key) ?? new List<TEntity>();
 
 					var result = new Func<(int sourceCount, int originCount, int changedCount, int deletedCount)>(() =>
-						pieceSource.Synchronize(pieceOrigin, getId, x => provider.Set(x), (x, y) => provider.Set(x), x => provider.Delete(x))).Invoke(out var ms);
+						pieceSource.Synchronize(pieceOrigin, getId, x => provider.Set(x), (x, y) => provider.Set(x), x => provider.Delete(x))).Invoke(out _);
 
 					results.Add(result);
 				});
